@@ -1,0 +1,13 @@
+namespace EvraVel;
+
+public enum RefreshInterval
+{
+    /// <summary>
+    /// Each value equals its interval count. Null is 0, the default.
+    /// </summary>
+    Null = 0,
+    One = 1,
+    Two = 2,
+    Five = 5,
+    Ten = 10
+}
