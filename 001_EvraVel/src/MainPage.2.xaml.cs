@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace EvraVel
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPage : ContentPage
     {
         private ControlTemplate CreateOptionTemplate()

@@ -19,6 +19,7 @@ namespace EvraVel
             // The binding context must be set before InitializeComponent so XAML bindings resolve
             // against the view model on first load.
             BindingContext = sensorViewModel = viewModel;
+            Resources.Add("OptionTemplate", CreateOptionTemplate());
             InitializeComponent();
 
             // One handler listens to the sensor, the preferences and the view model, so it filters

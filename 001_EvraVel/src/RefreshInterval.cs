@@ -9,5 +9,9 @@ public enum RefreshInterval
     One = 1,
     Two = 2,
     Five = 5,
-    Ten = 10
+    Ten = 10,
+    /// <summary>
+    /// The sensor's own pace; it has no count of its own.
+    /// </summary>
+    Automatic = -1
 }

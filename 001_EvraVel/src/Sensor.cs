@@ -220,7 +220,7 @@ namespace EvraVel
 		/// minutes after the last update.
 		/// </summary>
 		private void UpdateMeasurementState() => MeasurementState = (DateTime.UtcNow > LastMeasurementUpdate.AddSeconds(MeasurementInterval.Seconds() * 2))
-			? MeasurementStateEnum.NoMeasurements : MeasurementStateEnum.MeasurementsReady;
+			? MeasurementStateEnum.Obsolete : MeasurementStateEnum.Recent;
 		private string errorMessage = "";
 		public string ErrorMessage { get => errorMessage; set => SetProperty(ref errorMessage, value); }
 		private string errorDescription = "";
