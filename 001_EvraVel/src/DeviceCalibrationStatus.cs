@@ -8,5 +8,9 @@ public enum DeviceCalibrationStatus : int
     CO2_CAL_DONE = 0,
     CO2_CAL_IN_PROGRESS = 1,
     CO2_CAL_END_REQUEST = 2,
-    CO2_CAL_IN_ERROR_STATE = 3
+    CO2_CAL_IN_ERROR_STATE = 3,
+    /// <summary>
+    /// Not reported by the device: the advertisement carried no status.
+    /// </summary>
+    NOT_CALIBRATED
 }

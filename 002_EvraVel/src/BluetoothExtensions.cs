@@ -2,12 +2,9 @@ using System;
 using System.Linq;
 using Android.App;
 using Android.Bluetooth;
-using Android.Bluetooth.LE;
 using Android.Content;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
-using Android.Widget;
 using Plugin.BluetoothLE;
 
 namespace EvraVel

@@ -2,8 +2,13 @@
 // platform members throw. Only the members this app calls, over the simulated phone.
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
 
 namespace Xamarin.Essentials
 {
@@ -39,6 +44,11 @@ namespace Xamarin.Essentials
         }
 
         public static bool IsMainThread => Thread.CurrentThread == thread;
+
+        /// <summary>
+        /// Queues the action behind the work already waiting, even on the main thread.
+        /// </summary>
+        internal static void Post(Action action) => queue.Add(action);
 
         public static void BeginInvokeOnMainThread(Action action)
         {
@@ -102,5 +112,59 @@ namespace Xamarin.Essentials
         Disabled,
         Granted,
         Restricted
+    }
+
+    public static class Platform
+    {
+        private static readonly ConcurrentDictionary<int, TaskCompletionSource<Permission[]>> requests = new ConcurrentDictionary<int, TaskCompletionSource<Permission[]>>();
+        private static int lastRequestCode;
+
+        public static Context AppContext => Application.Context;
+
+        internal static Activity CurrentActivity { get; private set; }
+
+        public static void Init(Activity activity, Bundle bundle) => CurrentActivity = activity;
+
+        /// <summary>
+        /// The activity hands on the user's answer, which completes the request it belongs to.
+        /// </summary>
+        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
+        {
+            if (requests.TryRemove(requestCode, out var request))
+                request.TrySetResult(grantResults);
+        }
+
+        internal static Task<Permission[]> RequestPermissions(string[] permissions)
+        {
+            var requestCode = Interlocked.Increment(ref lastRequestCode);
+            var request = requests[requestCode] = new TaskCompletionSource<Permission[]>(TaskCreationOptions.RunContinuationsAsynchronously);
+            CurrentActivity.RequestPermissions(permissions, requestCode);
+            return request.Task;
+        }
+    }
+
+    public static class Permissions
+    {
+        /// <summary>
+        /// A permission made of Android permissions; only the runtime ones are checked against
+        /// the phone's grants and asked for.
+        /// </summary>
+        public abstract class BasePlatformPermission
+        {
+            public virtual (string androidPermission, bool isRuntime)[] RequiredPermissions => new (string, bool)[0];
+
+            private string[] RuntimePermissions => RequiredPermissions.Where(p => p.isRuntime).Select(p => p.androidPermission).ToArray();
+
+            public virtual Task<PermissionStatus> CheckStatusAsync() =>
+                Task.FromResult(RuntimePermissions.All(Android.SimulatedPhone.Granted.Contains) ? PermissionStatus.Granted : PermissionStatus.Denied);
+
+            public virtual async Task<PermissionStatus> RequestAsync()
+            {
+                if (await CheckStatusAsync() == PermissionStatus.Granted)
+                    return PermissionStatus.Granted;
+                var results = await Platform.RequestPermissions(RuntimePermissions);
+                return results.All(r => r == Permission.Granted) ? PermissionStatus.Granted : PermissionStatus.Denied;
+            }
+        }
     }
 }

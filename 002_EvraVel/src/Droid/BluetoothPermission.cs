@@ -12,6 +12,8 @@ using Android.Net;
 
 namespace EvraVel.Droid
 {
+    using Settings = Android.Provider.Settings;
+
     public class BluetoothPermission : BasePlatformPermission, IBluetoothPermission
     {
         /// <summary>

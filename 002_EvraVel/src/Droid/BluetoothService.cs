@@ -12,14 +12,13 @@ using Android.Content;
 using Android.Locations;
 using Android.OS;
 using Android.Provider;
-using Android.Runtime;
-using Android.Util;
 using Android.Views;
-using Android.Widget;
 using Plugin.BluetoothLE;
 
 namespace EvraVel.Droid
 {
+    using Settings = Android.Provider.Settings;
+
     /// <summary>
     /// Adapter status receiver
     /// </summary>
@@ -66,11 +65,11 @@ namespace EvraVel.Droid
                 var state = (State)intent.GetIntExtra(BluetoothAdapter.ExtraState, 0);
                 // TurningOn already counts as enabled, so listeners may see true before the
                 // adapter is fully on.
-                AdapterStateChanged?.Invoke(this, new SettingsEventArgs(SysService.BLUETOOTH, state == State.On || state == State.TurningOn));
+                AdapterStateChanged?.Invoke(this, new SettingsEventArgs(SysService.Bluetooth, state == State.On || state == State.TurningOn));
             }
             else if (LocationManager.ModeChangedAction.Equals(action))
             {
-                AdapterStateChanged?.Invoke(this, new SettingsEventArgs(SysService.LOCATION, IsLocationEnabled()));
+                AdapterStateChanged?.Invoke(this, new SettingsEventArgs(SysService.Location, IsLocationEnabled()));
             }
         }
 
@@ -102,8 +101,8 @@ namespace EvraVel.Droid
             string parm = "";
             switch (service)
             {
-                case SysService.BLUETOOTH: parm = Settings.ActionBluetoothSettings; break;
-                case SysService.LOCATION: parm = Settings.ActionLocationSourceSettings; break;
+                case SysService.Bluetooth: parm = Settings.ActionBluetoothSettings; break;
+                case SysService.Location: parm = Settings.ActionLocationSourceSettings; break;
             }
             // Services other than Bluetooth and location open nothing.
             if (parm !="")
@@ -120,8 +119,8 @@ namespace EvraVel.Droid
         {
             switch (service)
             {
-                case SysService.BLUETOOTH: return IsBluetoothEnabled();
-                case SysService.LOCATION: return IsLocationEnabled();
+                case SysService.Bluetooth: return IsBluetoothEnabled();
+                case SysService.Location: return IsLocationEnabled();
             }
             return false;
         }

@@ -1,0 +1,15 @@
+// Stand-in for Plugin.CurrentActivity, which no registry here serves: the activity in front.
+using Android.App;
+using Android.OS;
+
+namespace Plugin.CurrentActivity
+{
+    public class CrossCurrentActivity
+    {
+        public static CrossCurrentActivity Current { get; } = new CrossCurrentActivity();
+
+        public Activity Activity { get; set; }
+
+        public void Init(Activity activity, Bundle bundle) => Activity = activity;
+    }
+}
