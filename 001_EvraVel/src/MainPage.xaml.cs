@@ -43,6 +43,8 @@ namespace EvraVel
                 e.PropertyName == "Configure" || e.PropertyName == "ErrorMessage" ||
                 e.PropertyName == "ErrorMessage" || e.PropertyName == "ColorScheme")
             {
+                if (e.PropertyName == "ColorScheme")
+                    pageMain.BackgroundColor = (Color)colorConverter.Convert(sensorViewModel.Preferences.ColorScheme, typeof(Color), "Background", null);
                 SetStatusBarColor();
             }
         }
