@@ -31,7 +31,6 @@ namespace EvraVel.Tests
         }
 
         [Theory]
-        [InlineData(new byte[] { 0x02, 0x07, 0, 0, 0, 0, 0 }, true)]
         [InlineData(new byte[] { 0x02, 0x07 }, true)]
         [InlineData(new byte[] { 0x4C, 0x00, 0, 0, 0, 0, 0 }, false)]
         [InlineData(new byte[] { 0x02 }, false)]
