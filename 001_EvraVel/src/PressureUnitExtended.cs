@@ -20,7 +20,7 @@ public static class PressureUnitExtended
     }
 
     /// <summary>
-    /// Converts pascals to the chosen unit and rounds to its precision, e.g. 101325 becomes
+    /// Converts pascals to the chosen unit and rounds to its precision, e.g. 101330 becomes
     /// 1013.3 hPa or 1.000 atm.
     /// </summary>
     public static double FromPa(this PressureUnit pressureUnit, double value)
