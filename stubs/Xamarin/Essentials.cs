@@ -97,7 +97,7 @@ namespace Xamarin.Essentials
     {
         public static DevicePlatform Platform => DevicePlatform.Android;
 
-        public static Version Version => new Version(11, 0);
+        public static Version Version => new Version(10, 0);
     }
 
     public static class DeviceDisplay
