@@ -11,8 +11,7 @@ namespace EvraVel
         /// </summary>
         public override object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            // The cast runs before the type test, so a non-float value throws.
-            if (values.Length < 2 || values[0] == null || values[1] == null || float.IsNaN((float)values[0]))
+            if (values.Length < 2 || values[0] == null || values[1] == null || (values[0] is float nan && float.IsNaN(nan)))
                 return "";
             float TemperatureValue;
 

@@ -139,6 +139,7 @@ namespace EvraVel.Tests
         {
             Assert.Equal(shown, new TemperatureMeasurement().Convert(new object[] { 21.5f, unit }, typeof(string), null, null));
             Assert.Equal("", new TemperatureMeasurement().Convert(new object[] { float.NaN, unit }, typeof(string), null, null));
+            Assert.Equal("", new TemperatureMeasurement().Convert(new object[] { 21.5, unit }, typeof(string), null, null));
         }
 
         [Theory]
@@ -150,6 +151,7 @@ namespace EvraVel.Tests
         public void PressureShownInEachUnitWithItsPrecision(PressureUnit unit, string shown)
         {
             Assert.Equal(shown, new PressureMeasurement().Convert(new object[] { 101325f, unit }, typeof(string), null, null));
+            Assert.Equal("", new PressureMeasurement().Convert(new object[] { Xamarin.Forms.BindableProperty.UnsetValue, unit }, typeof(string), null, null));
         }
     }
 }
