@@ -390,7 +390,10 @@ namespace EvraVel
 				ErrorMessage = "Enable data reading on your sensor";
 				ErrorDescription = "Please enable the Smart Home integration option on your Draroro4 device using the Draroro4 app";
 			}
-			// On no data or a refused read, the read is retried after 5 seconds.
+			catch (Exception)
+			{
+			}
+			// On no data, a refused or a failed read, the read is retried after 5 seconds.
 			Device.StartTimer(TimeSpan.FromSeconds(5), InvokeRead(service, token));
 		}
 		public async Task ReadData(IDraroroBluetooth service, CancellationToken token)

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using EvraVel;
 using Xunit;
 
@@ -87,6 +91,38 @@ namespace EvraVel.Tests
             sensor.AssignMeasurements(Packet(812, 449, 10132, 45, 77, 0x01, 60, 125));
             Assert.Equal(MeasurementStateEnum.Obsolete, sensor.MeasurementState);
             Assert.True(sensor.NeedToRefreshMeasurements);
+        }
+
+        /// <summary>
+        /// A sensor that answers each read with the next of its replies: a packet, or an
+        /// exception to throw.
+        /// </summary>
+        private class Replies : IDraroroBluetooth
+        {
+            private readonly Queue<object> replies;
+            public Replies(params object[] replies) => this.replies = new Queue<object>(replies);
+            public Task<byte[]> ReadCharacteristic(Guid deviceUuid, Guid serviceUuid, Guid characteristicUuid, CancellationToken cancellationToken) =>
+                replies.Dequeue() switch { Exception e => throw e, var packet => Task.FromResult((byte[])packet) };
+            public Task<IList<IDraroroDevice>> DiscoverDevices(Guid serviceUuid, CancellationToken cancellationToken) => throw new NotSupportedException();
+            public void Stop() => throw new NotSupportedException();
+            public bool IsEnabled(SysService service) => throw new NotSupportedException();
+            public void RegisterStateHandler(EventHandler<SettingsEventArgs> handler) => throw new NotSupportedException();
+            public void UnRegisterStateHandler(EventHandler<SettingsEventArgs> handler) => throw new NotSupportedException();
+            public void OpenSettings(SysService service) => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public void AFailedReadIsTriedAgain()
+        {
+            Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
+            var sensor = new Sensor();
+            using var stop = new CancellationTokenSource();
+            sensor.ReadData(new Replies(Packet(650, 450, 10132, 45, 80, 0x01, 60, 60), new IOException("Connection lost"), Packet(900, 450, 10132, 45, 80, 0x01, 60, 0)), stop.Token).Wait();
+            var clock = Stopwatch.StartNew();
+            while (sensor.Co2 != 900 && clock.Elapsed.TotalSeconds < 10)
+                Thread.Sleep(50);
+            stop.Cancel();
+            Assert.Equal(900f, sensor.Co2);
         }
 
         [Fact]
