@@ -368,9 +368,10 @@ namespace EvraVel
 			{
 				if (Scanning)
 				{
-					if (serviceCancellation != null)
+					var cancellation = serviceCancellation;
+					if (cancellation != null)
 					{
-						serviceCancellation.Cancel();
+						cancellation.Cancel();
 						serviceCancellation = null;
 						await task;
 					}
@@ -440,8 +441,9 @@ namespace EvraVel
 				{
 					// The scan ends after Constants.ScanDuration or on outside cancellation,
 					// whichever comes first.
-					var cancellationSource = new CancellationTokenSource(Constants.ScanDuration);
-					CancellationToken cancellation = CancellationTokenSource.CreateLinkedTokenSource(token, cancellationSource.Token).Token;
+					using var cancellationSource = new CancellationTokenSource(Constants.ScanDuration);
+					using var linkedSource = CancellationTokenSource.CreateLinkedTokenSource(token, cancellationSource.Token);
+					CancellationToken cancellation = linkedSource.Token;
 					await MainThread.InvokeOnMainThreadAsync(() => { SensorList.Clear(); });
 					// Cancellation and discovery failures leave the list empty but still add the
 					// selected sensor below.
