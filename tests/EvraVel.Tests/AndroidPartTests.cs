@@ -57,6 +57,15 @@ namespace EvraVel.Tests
         }
 
         [Fact]
+        public void DiscoverDevicesEndsAfterTheScanDurationThoughSensorsKeepAdvertising()
+        {
+            Around(Sensor(1, "Office", null));
+            var scan = new BluetoothService().DiscoverDevices(Constants.DRARORO_SERVICE, CancellationToken.None);
+            Assert.True(scan.Wait(Constants.ScanDuration + TimeSpan.FromSeconds(3)));
+            Assert.Equal("Office", scan.Result.Single().Name);
+        }
+
+        [Fact]
         public void ReadCharacteristicGivesBytesRefusalOrNothing()
         {
             var packet = SharedPartTests.Packet(650, 450, 10132, 45, 80, 0x01, 60, 0);

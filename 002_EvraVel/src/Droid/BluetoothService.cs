@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading;
@@ -172,19 +173,22 @@ namespace EvraVel.Droid
                 throw new LocationDisabledException("Please turn on the Location service");
             }
             IList<IScanResult> lst = new List<IScanResult>();
+            // Stop ends the scan by cancelling it.
+            var scan = new CancellationDisposable(CancellationTokenSource.CreateLinkedTokenSource(token));
+            discoveryScanDispose = scan;
             try
             {
                 // Extra: filter out unknown and multiples result, for example 2 results for GATT or ANCS
                 await CrossBleAdapter.Current
                     .ScanExtra(null, true)
                     .Where((x) => x.IsGARVERENDevice())
-                    .Timeout(Constants.ScanDuration)
+                    .Take(Constants.ScanDuration)
                     .ForEachAsync((itm) =>
                     {
                         // A scan can report the same device several times, so only the first
                         // result per device UUID is kept.
                         if (lst.FirstOrDefault((x) => x.Device.Uuid == itm.Device.Uuid) == null) lst.Add(itm);
-                    }, token);
+                    }, scan.Token);
             }
             catch (TaskCanceledException)
             { }
