@@ -34,6 +34,28 @@ namespace Android.Views
         public int SystemBarsAppearance { get; private set; }
 
         public void SetSystemBarsAppearance(int appearance, int mask) => SystemBarsAppearance = (SystemBarsAppearance & ~mask) | (appearance & mask);
+
+        public int SystemBarsBehavior { get; set; }
+
+        /// <summary>
+        /// The bar types hidden, as WindowInsets.Type gives them.
+        /// </summary>
+        public int HiddenTypes { get; private set; }
+
+        public void Hide(int types) => HiddenTypes |= types;
+    }
+
+    public class WindowInsets
+    {
+        public static class Type
+        {
+            public static int NavigationBars() => 0x2;
+        }
+    }
+
+    public enum WindowInsetsControllerBehavior
+    {
+        ShowTransientBarsBySwipe = 2
     }
 
     [Flags]

@@ -125,6 +125,17 @@ namespace EvraVel.Tests
         }
 
         [Fact]
+        public void NavigationBarIsHiddenFromAndroid11On()
+        {
+            SimulatedPhone.SdkInt = BuildVersionCodes.R;
+            var window = Show(Xamarin.Forms.Color.White);
+            new StatusBarStyleManager().HideNavigationBar();
+            MainThread.InvokeOnMainThreadAsync(() => { }).Wait();
+            Assert.Equal(WindowInsets.Type.NavigationBars(), window.InsetsController.HiddenTypes);
+            Assert.Equal((int)WindowInsetsControllerBehavior.ShowTransientBarsBySwipe, window.InsetsController.SystemBarsBehavior);
+        }
+
+        [Fact]
         public void StatusBarStaysBelowAndroid6()
         {
             SimulatedPhone.SdkInt = BuildVersionCodes.Lollipop;

@@ -73,7 +73,12 @@ namespace EvraVel.Droid
                     window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
 
                     if ((int)Build.VERSION.SdkInt > 29)
+                    {
                         window.InsetsController?.SetSystemBarsAppearance((int)WindowInsetsControllerAppearance.LightNavigationBars, (int)WindowInsetsControllerAppearance.LightNavigationBars);
+                        // As ImmersiveSticky below: a swipe shows the bar briefly, then it hides again.
+                        window.InsetsController?.SystemBarsBehavior = (int)WindowInsetsControllerBehavior.ShowTransientBarsBySwipe;
+                        window.InsetsController?.Hide(WindowInsets.Type.NavigationBars());
+                    }
                     else
                     {
                         // ImmersiveSticky lets a swipe bring the navigation bar back briefly,
