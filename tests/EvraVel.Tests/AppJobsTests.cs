@@ -229,7 +229,7 @@ namespace EvraVel.Tests
             using var app = new RunningApp(new[] { Office });
             var labels = app.OnMain(() => app.Elements().OfType<Label>().Select(l => l.Text).ToList());
             Assert.Contains(app.Model.AboutText, labels);
-            var version = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../001_EvraVel/src/Resources/Version.txt")).Trim();
+            var version = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../EvraVel/src/Resources/Version.txt")).Trim();
             Assert.Contains("Version " + version, labels);
         }
     }
