@@ -17,7 +17,7 @@ namespace EvraVel.Droid
         {
             // Light status bar icons need API 23 (Android 6.0), so older devices keep the theme's
             // status bar unchanged.
-            if ((int)Build.VERSION.SdkInt < 23) return;
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M) return;
 
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -37,7 +37,7 @@ namespace EvraVel.Droid
                     window.SetStatusBarColor(color.ToAndroid());
                     // From API 30 the insets controller replaces SystemUiVisibility. The mask
                     // limits the change to LightStatusBars, and passing 0 as the value clears it.
-                    if ((int)Build.VERSION.SdkInt > 29)
+                    if (Build.VERSION.SdkInt > BuildVersionCodes.Q)
                         window.InsetsController?.SetSystemBarsAppearance(_isLight ? (int)WindowInsetsControllerAppearance.LightStatusBars : 0, (int)WindowInsetsControllerAppearance.LightStatusBars);
                     else
                     {
@@ -72,7 +72,7 @@ namespace EvraVel.Droid
                     window.ClearFlags(WindowManagerFlags.TranslucentStatus);
                     window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
 
-                    if ((int)Build.VERSION.SdkInt > 29)
+                    if (Build.VERSION.SdkInt > BuildVersionCodes.Q)
                     {
                         window.InsetsController?.SetSystemBarsAppearance((int)WindowInsetsControllerAppearance.LightNavigationBars, (int)WindowInsetsControllerAppearance.LightNavigationBars);
                         // As ImmersiveSticky below: a swipe shows the bar briefly, then it hides again.
