@@ -32,20 +32,20 @@ namespace EvraVel.Droid
 
                     // Above 0.5 luminosity the background counts as light, so dark icons are
                     // requested to keep them readable.
-                    var _isLight = color.Luminosity > 0.5;
+                    var isLight = color.Luminosity > 0.5;
 
                     window.SetStatusBarColor(color.ToAndroid());
                     // From API 30 the insets controller replaces SystemUiVisibility. The mask
                     // limits the change to LightStatusBars, and passing 0 as the value clears it.
                     if (Build.VERSION.SdkInt > BuildVersionCodes.Q)
-                        window.InsetsController?.SetSystemBarsAppearance(_isLight ? (int)WindowInsetsControllerAppearance.LightStatusBars : 0, (int)WindowInsetsControllerAppearance.LightStatusBars);
+                        window.InsetsController?.SetSystemBarsAppearance(isLight ? (int)WindowInsetsControllerAppearance.LightStatusBars : 0, (int)WindowInsetsControllerAppearance.LightStatusBars);
                     else
                     {
                         // Read and modify the current flags so bits set elsewhere, such as the
                         // hidden navigation bar, are kept.
                         var flags = (int)window.DecorView.SystemUiVisibility;
 
-                        if (_isLight)
+                        if (isLight)
                             flags |= (int)SystemUiFlags.LightStatusBar;
                         else
                             flags = flags & ~(int)SystemUiFlags.LightStatusBar;
