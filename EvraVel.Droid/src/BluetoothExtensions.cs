@@ -94,7 +94,7 @@ namespace EvraVel
             {
                 // The first two bytes form the manufacturer id, read in the platform's byte order;
                 // on little-endian, bytes 0x34 0x12 give 0x1234.
-                int mid = BitConverter.ToUInt16(new byte[] { customManufacturerData[0], customManufacturerData[1] }, 0);
+                int mid = BitConverter.ToUInt16(customManufacturerData, 0);
                 return Constants.DRARORO_MANUFACTURER_IDS.Contains(mid);
             }
             return false;

@@ -51,7 +51,7 @@ namespace EvraVel.Droid
             filterL = new IntentFilter(LocationManager.ModeChangedAction);
             statusReceiver = new AdapterStatusReceiver()
             {
-                OnEvent = new Action<Intent>(OnStatusChanged),
+                OnEvent = OnStatusChanged,
             };
         }
 
