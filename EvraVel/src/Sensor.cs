@@ -190,13 +190,13 @@ namespace EvraVel
 			set => SetProperty(ref co2, value, () => OnPropertyChanged("Co2Valid"));
 		}
 
-		private CO2LevelStatusColor cO2LevelStatusColor;
+		private CO2LevelStatusColor co2LevelStatusColor;
 		public CO2LevelStatusColor CO2LevelStatusColor
 		{
-			get => cO2LevelStatusColor;
+			get => co2LevelStatusColor;
 			set
 			{
-				SetProperty(ref cO2LevelStatusColor, value, "CO2LevelStatusColor");
+				SetProperty(ref co2LevelStatusColor, value, "CO2LevelStatusColor");
 				CO2Color = value.ToColor();
 			}
 		}
@@ -334,7 +334,7 @@ namespace EvraVel
 					}
 					var temperature = BitConverter.ToInt16(measurements, 2);
 					// The raw value is in twentieths of a degree; 450 gives 22.5.
-					Temperature = (float)System.Math.Round(MeasurementConverterFactory.NextAfter(temperature / 20.0f, temperature), 1);
+					Temperature = (float)Math.Round(MeasurementConverterFactory.NextAfter(temperature / 20.0f, temperature), 1);
 					Humidity = measurements[6];
 					// Pressure is sent in tens of the unit; 9000 gives 90000.
 					Pressure = BitConverter.ToUInt16(measurements, 4) * 10;
