@@ -10,11 +10,11 @@ namespace EvraVel
         {
             // Value is a fraction where 1 means 100 %. Results are capped at 100, and 0 shows as
             // empty. For example, 0.456 gives "46 %".
-            float fWidth = (float)value;
-            fWidth = Math.Min(fWidth * 100, 100);
-            if (fWidth == 0)
+            float percent = (float)value;
+            percent = Math.Min(percent * 100, 100);
+            if (percent == 0)
                 return "";
-            return string.Format("{0:0} %", fWidth);
+            return string.Format("{0:0} %", percent);
         }
     }
 }
