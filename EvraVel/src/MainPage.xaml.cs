@@ -10,6 +10,12 @@ namespace EvraVel
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPage : ContentPage
     {
+        private const double CO2_TO_HEIGHT_LANDSCAPE = 0.46;
+        private const double CO2_TO_HEIGHT_PORTRAIT = 0.24;
+        private const double CO2_TO_WIDTH_LANDSCAPE = 0.625;
+        private const double CO2_TO_WIDTH_PORTRAIT = 1;
+        private const double CO2_HEIGHT = 1.2;
+
         private readonly SensorViewModel sensorViewModel;
         private readonly ColorSchemeColor colorConverter;
 
@@ -179,15 +185,5 @@ namespace EvraVel
                 DependencyService.Get<IStatusBarStyleManager>().HideNavigationBar();
             }
         }
-    }
-
-    public partial class MainPage : ContentPage
-    {
-        private const double CO2_TO_HEIGHT_LANDSCAPE = 0.46;
-        private const double CO2_TO_HEIGHT_PORTRAIT = 0.24;
-        private const double CO2_TO_WIDTH_LANDSCAPE = 0.625;
-        private const double CO2_TO_WIDTH_PORTRAIT = 1;
-        private const double CO2_HEIGHT = 1.2;
-
     }
 }
